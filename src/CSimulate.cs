@@ -15,15 +15,15 @@ namespace CSAdvancedServer
 			// The tags collection is indexed from 1 to Count inclusive, not from 0.
 			for (int i = 1; i <= Tags.Count; ++i)
 			{
-				ISLIKTag Tag = (ISLIKTag)Tags[i];
+				ISLIKTag Tag = Tags[i];
 				// Only active tags that clients can read but not write get a new simulated value;
 				// every other tag is re-stamped with Good quality and the default value and
 				// timestamp.
 				if (Tag.Active && (Tag.AccessPermissions == (int)AccessPermissionEnum.apRead))
 					SimulateDataChange(Tag, (int)QualityBits.Good);
 				else
-					Tag.SetVQT((object)DefaultValues.SetVQT_Value,
-						(short)(int)QualityBits.Good, DefaultValues.SetVQT_Timestamp);
+					Tag.SetVQT(DefaultValues.SetVQT_Value,
+						(short)QualityBits.Good, DefaultValues.SetVQT_Timestamp);
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace CSAdvancedServer
 					if (dDouble > 0)
 						dDouble *= 1.2;
 					else
-						dDouble = (double)(dDouble / 1.2 + 1);
+						dDouble = dDouble / 1.2 + 1;
 					Value = dDouble;
 					break;
 
